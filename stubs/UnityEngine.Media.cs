@@ -90,10 +90,7 @@ public sealed class Material : Object
 
     public Material(Shader shader)
     {
-        this.shader = shader;
     }
-
-    public Shader shader { get; }
 
     /// <summary>Every property exists here.</summary>
     public bool HasProperty(string name) => true;
