@@ -58,7 +58,8 @@ public sealed class GameHost
     /// <summary>Runs frames for the given seconds, calling <paramref name="afterFrame"/> after each.</summary>
     public void Run(float seconds, System.Action afterFrame = null)
     {
-        for (var frame = 0; frame < (int)System.Math.Round(seconds / FrameSeconds); frame++)
+        var frames = (int)System.Math.Round(seconds / FrameSeconds);
+        for (var frame = 0; frame < frames; frame++)
         {
             Time.deltaTime = FrameSeconds;
             Frames++;

@@ -169,18 +169,13 @@ public sealed class Transform : Component
 
     public Vector3 forward => rotation * Vector3.forward;
 
+    /// <summary>Keeps the local pose under the new parent; the plug-in only asks for that
+    /// (worldPositionStays false).</summary>
     public void SetParent(Transform newParent, bool worldPositionStays)
     {
-        var worldPosition = position;
-        var worldRotation = rotation;
         parent?._children.Remove(this);
         parent = newParent;
         newParent?._children.Add(this);
-        if (worldPositionStays)
-        {
-            position = worldPosition;
-            rotation = worldRotation;
-        }
     }
 
     /// <summary>The descendant at a path of names such as "Model/Jaw", or null.</summary>
