@@ -379,7 +379,7 @@ namespace PeekingFreak
             enemyHP -= force;
             if (creatureSFX != null && FreakAssets.Squeaks.Length > 0)
             {
-                creatureSFX.PlayOneShot(FreakAssets.Squeaks[SoundWet]);
+                creatureSFX.PlayOneShot(FreakAssets.Squeaks[SoundWet % FreakAssets.Squeaks.Length]);
             }
 
             // Only the owner decides death. Reacting to a hit happens only on the server, and only

@@ -33,7 +33,7 @@ public static class WavFile
         while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
         {
             var tag = Tag(reader);
-            var size = reader.ReadInt32();
+            var size = reader.ReadUInt32();
             // RIFF chunks are padded to an even size. For example, a 7-byte chunk occupies 8
             // bytes.
             var next = reader.BaseStream.Position + size + (size & 1);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -35,6 +36,15 @@ public sealed class FileFormatTests
         var wav = WavFile.Read(Wav(("fmt ", Format()), ("LIST", new byte[] { 1, 2, 3 }), ("data", new byte[] { 0, 0x40, 0, 0x80, 0xFF, 0x7F })));
         Assert.Equal((2, 22050), (wav.Channels, wav.SampleRate));
         Assert.Equal(new[] { 0.5f, -1f, 32767f / 32768f }, wav.Samples);
+    }
+
+    [Fact]
+    public void Wav_ReadsADataChunkOfUnknownLengthToTheEnd()
+    {
+        var bytes = Wav(("fmt ", Format()), ("data", new byte[] { 0, 0x40 }));
+        // 0xFFFFFFFF, the size a streaming recorder writes before it knows the length.
+        BitConverter.GetBytes(uint.MaxValue).CopyTo(bytes, bytes.Length - 6);
+        Assert.Equal(new[] { 0.5f }, WavFile.Read(bytes).Samples);
     }
 
     [Fact]
