@@ -84,19 +84,27 @@ public sealed class Shader : Object
     }
 }
 
+/// <summary>Nothing is drawn, so its property values are dropped.</summary>
 public sealed class Material : Object
 {
-    private readonly Dictionary<string, object> _properties = new();
-
     public Material(Shader shader)
     {
     }
 
     /// <summary>Every property exists here.</summary>
     public bool HasProperty(string name) => true;
-    public void SetTexture(string name, Texture2D value) => _properties[name] = value;
-    public void SetColor(string name, Color value) => _properties[name] = value;
-    public void SetFloat(string name, float value) => _properties[name] = value;
+
+    public void SetTexture(string name, Texture2D value)
+    {
+    }
+
+    public void SetColor(string name, Color value)
+    {
+    }
+
+    public void SetFloat(string name, float value)
+    {
+    }
 }
 
 public sealed class MeshFilter : Component
