@@ -124,7 +124,7 @@ public sealed class FreakBrain
                         _hitResolved = false;
                         // The cooldown is floored at 0.5 s. For example, an attackCooldown of 0.2
                         // still waits 0.5 s between lashes.
-                        _cooldown = Math.Max(attackCooldown, 0.5f);
+                        _cooldown = Math.Max(attackCooldown, LashSeconds);
                         decision.StartLash = true;
                     }
                 }

@@ -10,7 +10,7 @@ internal sealed class FreakVisual
     /// <summary>
     /// Scaling by 1 + 1.7118645 stretches a 0.59 tongue to 1.6, which equals FreakMath.TongueReach.
     /// </summary>
-    private const float TongueExtendRatio = 1.7118645f;
+    private const float TongueExtendRatio = FreakMath.TongueReach / TongueRestLength - 1f;
 
     private readonly Transform _root;
     private readonly Dictionary<string, Transform> _parts = new();
@@ -96,7 +96,7 @@ internal sealed class FreakVisual
         _deadBlend = Approach(_deadBlend, dead ? 1f : 0f, 6f, dt);
 
         var lash = dead ? 0f : FreakMath.LashExtension(lashTime);
-        var chewSpeed = state == FreakState.Peeking ? 4.5f : 7f;
+        var chewSpeed = state == FreakState.Peeking ? FreakMath.AlertYapsPerSecond : 7f;
         var chew = voicing && !dead ? Mathf.Abs(Mathf.Sin(_time * Mathf.PI * chewSpeed)) : 0f;
         // Peeking, chasing and the lash each hold the mouth open, and chewing adds on top; the sum
         // is clamped to 1.

@@ -136,7 +136,7 @@ namespace PeekingFreak
             // -1 means no lash. A lash plays for 0.5 s after LashClientRpc. This runs before the
             // death check so the timer still expires on a dead body.
             if (_localLashTime >= 0) _localLashTime += dt;
-            if (_localLashTime >= 0.5f) _localLashTime = -1f;
+            if (_localLashTime >= FreakBrain.LashSeconds) _localLashTime = -1f;
 
             if (isEnemyDead)
             {
