@@ -120,8 +120,7 @@ internal static class FreakAssets
         // If neither shader is found, Material stays null and the renderers get no material.
         if (shader != null)
         {
-            var material = new Material(shader) { name = "PeekingFreak_Material", hideFlags = HideFlags.HideAndDontSave };
-            Material = material;
+            Material = new Material(shader) { name = "PeekingFreak_Material", hideFlags = HideFlags.HideAndDontSave };
             if (Material.HasProperty("_BaseColorMap"))
             {
                 Material.SetTexture("_BaseColorMap", texture);

@@ -29,9 +29,8 @@ internal sealed class FreakVisual
 
     public FreakVisual(Transform enemy)
     {
-        var model = new GameObject("Model").transform;
-        _root = model;
-        model.SetParent(enemy, false);
+        _root = new GameObject("Model").transform;
+        _root.SetParent(enemy, false);
 
         // All parts are created before any are parented, so a part listed before its parent still
         // resolves.
@@ -45,12 +44,12 @@ internal sealed class FreakVisual
         }
         foreach (var part in FreakAssets.Parts)
         {
-            var go = _parts[part.Name];
+            var node = _parts[part.Name];
             // A part with an empty or unknown parent hangs directly under the model root.
-            var parent = part.Parent.Length > 0 && _parts.TryGetValue(part.Parent, out var parentT) ? parentT : model;
-            go.SetParent(parent, false);
-            go.localPosition = new Vector3(part.PivotX, part.PivotY, part.PivotZ);
-            _rest[part.Name] = go.localPosition;
+            var parent = part.Parent.Length > 0 && _parts.TryGetValue(part.Parent, out var parentNode) ? parentNode : _root;
+            node.SetParent(parent, false);
+            node.localPosition = new Vector3(part.PivotX, part.PivotY, part.PivotZ);
+            _rest[part.Name] = node.localPosition;
         }
 
         for (var i = 0; i < 4; i++)

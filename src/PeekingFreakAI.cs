@@ -5,8 +5,6 @@ using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Audio;
 using Random = System.Random;
-using Quaternion = UnityEngine.Quaternion;
-using Vector3 = UnityEngine.Vector3;
 
 namespace PeekingFreak
 {
@@ -103,11 +101,11 @@ namespace PeekingFreak
 
             // Routes the creature through the local player's movement mixer group when one can be
             // found. Any failure leaves the default group in place.
-            AudioMixerGroup grass = null;
+            AudioMixerGroup movementGroup = null;
             try
             {
                 PlayerControllerB local = GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null;
-                if (local != null && local.movementAudio != null) grass = local.movementAudio.outputAudioMixerGroup;
+                if (local != null && local.movementAudio != null) movementGroup = local.movementAudio.outputAudioMixerGroup;
             }
             catch (Exception) { }
 
@@ -116,7 +114,7 @@ namespace PeekingFreak
             {
                 if (source == null) continue;
                 source.volume = volume;
-                if (grass != null) source.outputAudioMixerGroup = grass;
+                if (movementGroup != null) source.outputAudioMixerGroup = movementGroup;
             }
         }
 
