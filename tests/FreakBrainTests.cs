@@ -3,7 +3,7 @@ using Xunit;
 
 namespace PeekingFreak.Tests;
 
-/// <summary>The rules of FreakBrain that the jobs rest on.</summary>
+/// <summary>The rules of FreakBrain that the freak's behaviour rests on.</summary>
 public sealed class FreakBrainTests
 {
     private const float Dt = 1f / 60f;

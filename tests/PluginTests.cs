@@ -11,13 +11,13 @@ using Xunit;
 namespace PeekingFreak.Tests;
 
 /// <summary>
-/// One test a job, each from the plug-in loaded as its host loads it and the freak spawned from
-/// what it registered. The host's world is static, so these run one at a time, each in a new
+/// One test for each thing the freak does, each from the plug-in loaded as its host loads it and
+/// the freak spawned from what it registered. The host's world is static, so these run one at a time, each in a new
 /// folder with a new config file.
 /// </summary>
-public sealed class JobTests
+public sealed class PluginTests
 {
-    public JobTests()
+    public PluginTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("freak").FullName);
     }
